@@ -28,6 +28,9 @@ namespace CysaLia.BlastFurnace.Tests
             Console.SetOut(console);
             LoadLog = log.ToString();
         }
+
+        /// <summary>A furnace built in the game from its prefab.</summary>
+        public static Smelter Build(string prefab) => UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab)).GetComponent<Smelter>();
     }
 
     public class LoadTests
