@@ -12,7 +12,6 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
         public BepInPlugin(string GUID, string Name, string Version)
@@ -26,7 +25,6 @@ namespace BepInEx
     }
 
     /// <summary>The stand-in loads every plug-in it is given, so the dependency is only declared.</summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
         public BepInDependency(string DependencyGUID)

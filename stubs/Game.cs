@@ -32,7 +32,7 @@ public class Smelter : MonoBehaviour
     /// <summary>The items that have come out.</summary>
     public List<string> m_output = new List<string>();
 
-    /// <summary>The game sets up its network state here; the stand-in's state needs none.</summary>
+    /// <summary>Patched by the plug-in; the stand-in has nothing to set up here.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     void Awake()
     {

@@ -30,7 +30,6 @@ namespace Jotunn.Utils
     }
 
     /// <summary>Only declared: the stand-in has no clients to compare.</summary>
-    [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
     {
         public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion)
@@ -39,7 +38,6 @@ namespace Jotunn.Utils
     }
 
     /// <summary>Only declared: the stand-in has no clients to compare.</summary>
-    [AttributeUsage(AttributeTargets.Class)]
     public class SynchronizationModeAttribute : Attribute
     {
         public SynchronizationModeAttribute(AdminOnlyStrictness enforceAdminOnly)

@@ -1,4 +1,3 @@
-using CysaLia.BlastFurnace;
 using System;
 using System.IO;
 using UnityEngine;
