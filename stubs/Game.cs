@@ -80,7 +80,7 @@ public class Smelter : MonoBehaviour
     public string OnHoverAddFuel() => $"{m_name}: {m_fuel:0.#}/{m_maxFuel} coal, {m_fuelPerProduct} coal per ore";
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public string OnHoverEmptyOre() => $"{m_name}: {GetQueuedOre()} {m_bakeTimer:0.#}/{m_secPerProduct:0.##} s, {m_output.Count} out";
+    public string OnHoverEmptyOre() => $"{m_name}: {(GetQueuedOre() + " ").TrimStart()}{m_bakeTimer:0.#}/{m_secPerProduct:0.##} s, {m_output.Count} out";
 }
 
 /// <summary>The game's registry of prefabs; waking it registers the items and the two furnaces.</summary>
