@@ -57,12 +57,10 @@ namespace CysaLia.BlastFurnace
             swapped = __instance;
             savedSecs = __instance.m_secPerProduct;
             savedCoal = __instance.m_fuelPerProduct;
-            var secs = Furnaces.SecPerProduct(__instance);
+            __instance.m_secPerProduct = Furnaces.SecPerProduct(__instance);
             // m_fuelPerProduct is an int, so the scaled coal is rounded to a whole number for
             // display.
-            var coal = Mathf.RoundToInt(Furnaces.CoalPerOre(__instance));
-            __instance.m_secPerProduct = secs;
-            __instance.m_fuelPerProduct = coal;
+            __instance.m_fuelPerProduct = Mathf.RoundToInt(Furnaces.CoalPerOre(__instance));
         }
         /// <summary>
         /// A finalizer runs even when the hover method throws, so the prefab-level values are
