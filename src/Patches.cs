@@ -71,7 +71,7 @@ namespace CysaLia.BlastFurnace
             if (swapped == null) return;
             // Unity's bool conversion is false for a destroyed smelter; its fields are then left
             // alone, but the slot is still cleared.
-            if ((bool)swapped)
+            if (swapped)
             {
                 swapped.m_secPerProduct = savedSecs;
                 swapped.m_fuelPerProduct = savedCoal;
