@@ -30,7 +30,7 @@ namespace CysaLia.BlastFurnace
             // be patched at all.
             if (!Furnaces.Ready)
             {
-                Log.LogError("RenreFen Ascended can't find Smelter.GetQueuedOre in this game version; the blast furnace stays as the game has it.");
+                Log.LogError(PluginName + " can't find Smelter.GetQueuedOre in this game version; the blast furnace stays as the game has it.");
                 return;
             }
             var harmony = new Harmony(PluginGuid);
